@@ -78,7 +78,7 @@ namespace ZenviNo
 
                 // When a field is linked, its value is read from the upstream output each run. The
                 // unboxing cast throws if that output is not a double, the outer catch reports it,
-                // and this field and all later ones keep their previous values.
+                // this field and all later ones keep their previous values, and the run fails.
                 if (Linkstring1 != null)
                 {
                     var t = UI_VectorAffine.Instance.linkControls2.DataType;
@@ -176,13 +176,14 @@ namespace ZenviNo
                         try
                         {
                             // A linked output may be a whole List<XYU> or a single XYU. When the
-                            // cast to a list throws, the single value is appended to the current
-                            // L_result0 instead of replacing it.
+                            // cast to a list throws, L_result0 becomes a new list of that single
+                            // value, so the linked list is never changed.
                             L_result0 = (List<XYU>)sender9;
                         }
                         catch
                         {
                             L_result1 = (XYU)sender9;
+                            L_result0 = new List<XYU>();
                             L_result0.Add(L_result1);
                         }
                         break;
@@ -211,6 +212,7 @@ namespace ZenviNo
             catch
             {
                 UI_Out.M_instance.Output("获取对象失败", Color.Red);
+                throw;
             }
 
         }
@@ -338,10 +340,10 @@ namespace ZenviNo
                     switch (tranType)
                     {
                         case TranType.Point:
-                            // The point is transformed again only when both coordinates are
-                            // nonzero. Otherwise the output keeps the value GetData produced,
-                            // which also covers a matrix that was just rebuilt.
-                            if (intputpointx != 0 && intputpointy != 0)
+                            // The point is transformed again unless both coordinates are zero.
+                            // Then the output keeps the value GetData produced, which also covers
+                            // a matrix that was just rebuilt.
+                            if (intputpointx != 0 || intputpointy != 0)
                                 outputpointx = HHomMat2D.AffineTransPoint2d(intputpointx, intputpointy, out outputpointy);
 
                             commonResult.Q_ROW = outputpointx;

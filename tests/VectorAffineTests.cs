@@ -124,7 +124,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PointList_MovesEveryLinkedPoint_AndAppendsALinkedSinglePoint()
+        public void PointList_MovesEveryLinkedPoint_AndALinkedSinglePointOnItsOwn()
         {
             var source = new Source { ModuleParam = { ModuleName = "点源" } };
             source.Values["点集合"] = new List<XYU> { Point(1, 2, 0.5), Point(3, 4, 1.5) };
@@ -141,11 +141,13 @@ namespace Tests
 
             step.Linkstring9 = "点源.点";
             Run(flow);
-            Assert.Equal(new[] { 6.0, 8, 12 }, moved.Select(p => p.Point.X));
+            Run(flow);
+            Assert.Equal(new[] { 12.0 }, moved.Select(p => p.Point.X));
+            Assert.Equal(2, ((List<XYU>)source.Values["点集合"]).Count);
         }
 
         [Fact]
-        public void Links_AreReadOnEachRun_AndAnOutputThatIsNoDoubleStopsTheRead()
+        public void Links_AreReadOnEachRun_AndAnOutputThatIsNoDoubleStopsTheReadAndFailsTheRun()
         {
             var source = new Source { ModuleParam = { ModuleName = "点源" } };
             double[] values = { 10, 20, 0, 15, 25, 0, 100, 100 };
@@ -166,7 +168,9 @@ namespace Tests
             source.Values["v1"] = 21.0;
             source.Values["v3"] = "15";
             source.Values["v4"] = 99.0;
-            Assert.Contains("[Red] 获取对象失败", Captured(() => Run(flow)));
+            bool result = true;
+            Assert.Contains("[Red] 获取对象失败", Captured(() => result = source.ExeModule() && step.ExeModule()));
+            Assert.False(result);
             Assert.Equal(21, step.pointy);
             Assert.Equal(15, step.pointtx);
             Assert.Equal(25, step.pointty);
