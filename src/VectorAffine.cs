@@ -335,7 +335,7 @@ namespace ZenviNo
                     {
                         unitCell.ResultsDic.Add(ModuleParam.ModuleName, ResultsList);
                     }
-                    commonResult = new CommonResult(); ;
+                    commonResult = new CommonResult();
                     #endregion
                     switch (tranType)
                     {
