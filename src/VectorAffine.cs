@@ -81,8 +81,7 @@ namespace ZenviNo
                 // this field and all later ones keep their previous values, and the run fails.
                 if (Linkstring1 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls2.DataType;
-                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, t);
+                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, UI_VectorAffine.Instance.linkControls2.DataType);
                     pointx = (Double)sender1;
                 }
                 else
@@ -91,8 +90,7 @@ namespace ZenviNo
                 }
                 if (Linkstring2 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls3.DataType;
-                    sender2 = unitCell.GeOutPutParamByName(Linkstring2, t);
+                    sender2 = unitCell.GeOutPutParamByName(Linkstring2, UI_VectorAffine.Instance.linkControls3.DataType);
                     pointy = (Double)sender2;
                 }
                 else
@@ -101,8 +99,7 @@ namespace ZenviNo
                 }
                 if (Linkstring3 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls4.DataType;
-                    sender3 = unitCell.GeOutPutParamByName(Linkstring3, t);
+                    sender3 = unitCell.GeOutPutParamByName(Linkstring3, UI_VectorAffine.Instance.linkControls4.DataType);
                     pointangle = (Double)sender3;
                 }
                 else
@@ -111,8 +108,7 @@ namespace ZenviNo
                 }
                 if (Linkstring4 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls5.DataType;
-                    sender4 = unitCell.GeOutPutParamByName(Linkstring4, t);
+                    sender4 = unitCell.GeOutPutParamByName(Linkstring4, UI_VectorAffine.Instance.linkControls5.DataType);
                     pointtx = (Double)sender4;
                 }
                 else
@@ -121,8 +117,7 @@ namespace ZenviNo
                 }
                 if (Linkstring5 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls6.DataType;
-                    sender5 = unitCell.GeOutPutParamByName(Linkstring5, t);
+                    sender5 = unitCell.GeOutPutParamByName(Linkstring5, UI_VectorAffine.Instance.linkControls6.DataType);
                     pointty = (Double)sender5;
                 }
                 else
@@ -131,8 +126,7 @@ namespace ZenviNo
                 }
                 if (Linkstring6 != null)
                 {
-                    var t = UI_VectorAffine.Instance.linkControls7.DataType;
-                    sender6 = unitCell.GeOutPutParamByName(Linkstring6, t);
+                    sender6 = unitCell.GeOutPutParamByName(Linkstring6, UI_VectorAffine.Instance.linkControls7.DataType);
                     pointtangle = (Double)sender6;
                 }
                 else
@@ -146,8 +140,7 @@ namespace ZenviNo
                         // reads only link 9.
                         if (Linkstring7 != null)
                         {
-                            DataType t = UI_VectorAffine.Instance.linkControls8.DataType;
-                            sender7 = unitCell.GeOutPutParamByName(Linkstring7, t);
+                            sender7 = unitCell.GeOutPutParamByName(Linkstring7, UI_VectorAffine.Instance.linkControls8.DataType);
                             intputpointx = (Double)sender7;
                         }
                         else
@@ -156,8 +149,7 @@ namespace ZenviNo
                         }
                         if (Linkstring8 != null)
                         {
-                            DataType t = UI_VectorAffine.Instance.linkControls9.DataType;
-                            sender8 = unitCell.GeOutPutParamByName(Linkstring8, t);
+                            sender8 = unitCell.GeOutPutParamByName(Linkstring8, UI_VectorAffine.Instance.linkControls9.DataType);
                             intputpointy = (Double)sender8;
                         }
                         else
@@ -170,8 +162,7 @@ namespace ZenviNo
                         {
                             // If link 9 is null, sender9 still holds whatever it held before, and
                             // the cast below uses that.
-                            DataType t = UI_VectorAffine.Instance.linkControls10.DataType;
-                            sender9 = unitCell.GeOutPutParamByName(Linkstring9, t);
+                            sender9 = unitCell.GeOutPutParamByName(Linkstring9, UI_VectorAffine.Instance.linkControls10.DataType);
                         }
                         try
                         {
